@@ -24,6 +24,8 @@ namespace Microsoft.SharePoint {
     public class SPFieldCollection {
         readonly List<SPField> fields = new List<SPField>();
 
+        public int Count { get { return fields.Count; } }
+
         public SPField GetField(string strName) {
             return Find(strName, f => f.Title == strName || f.InternalName == strName);
         }

@@ -15,6 +15,8 @@ namespace Microsoft.SharePoint {
             this.web = web;
         }
 
+        public int Count { get { return lists.Count; } }
+
         public SPList this[Guid uniqueId] {
             get {
                 SPList list = lists.FirstOrDefault(l => l.ID == uniqueId);
