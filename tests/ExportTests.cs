@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
 using Microsoft.SharePoint;
 using SP.Exporters;
 using SP.Exporters.Extractors;
@@ -31,6 +34,22 @@ namespace SP.Tests {
             var exporter = new ListItemWordExporter(item, web.GetWordExporterTemplateFile("Orders"), new UpperCaseFactory());
 
             Assert.Equal("A < B||", Site.Text(exporter.Export()));
+        }
+
+        [Fact]
+        public void UrlFieldBecomesAHyperlinkInTheTokensParagraph() {
+            SPWeb web = Site.ActivatedWeb();
+            SPListItem item = Site.Item(web, "", "Link", SPFieldType.URL, "http://example.org/a, Desc");
+            Site.Upload(web, "Orders", Site.Docx("Link:#=Link=#there"));
+
+            using (var doc = WordprocessingDocument.Open(item.GenerateWordExportFile(web.GetWordExporterTemplateFile("Orders")), false)) {
+                MainDocumentPart main = doc.MainDocumentPart;
+                Hyperlink link = main.Document.Body.Descendants<Hyperlink>().Single();
+                Assert.IsType<Paragraph>(link.Parent);
+                Assert.Equal("Link:Descthere", link.Parent.InnerText);
+                Assert.Equal("Desc", link.InnerText);
+                Assert.Equal(new Uri("http://example.org/a"), main.HyperlinkRelationships.Single(r => r.Id == link.Id).Uri);
+            }
         }
 
         class UpperCaseFactory : IFieldValueExtractorFactory, IFieldValueExtractor {

@@ -62,7 +62,8 @@ namespace SP.Exporters.Extractors
 
                 );
 
-            return p.OuterXml;            
+            // the hyperlink closes the token's run and stands in its paragraph
+            return "</w:t></w:r>" + p.FirstChild.OuterXml + "<w:r><w:t>";
         }
     }
 }
