@@ -50,10 +50,11 @@ namespace SP.Tests {
                             Assert.Throws<WordExporterException>(() => web.GetWordExporterTemplateFile("Orders")).Message);
 
             web = Site.ActivatedWeb();
-            Site.Upload(web, "Other", Site.Docx("other"));
+            Site.Upload(web, "R&D", Site.Docx("other"));
             Site.Upload(web, "Orders", Site.Docx("orders"));
 
             Assert.Equal("orders||", Site.Text(new MemoryStream(web.GetWordExporterTemplateFile("Orders").OpenBinary())));
+            Assert.Equal("other||", Site.Text(new MemoryStream(web.GetWordExporterTemplateFile("R&D").OpenBinary())));
             Assert.Contains("template was not found",
                             Assert.Throws<WordExporterException>(() => web.GetWordExporterTemplateFile("Absent")).Message);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Security;
 using Microsoft.SharePoint;
 using SP.Exporters;
 using SP.ListItem.WordExporter.Utils.Constants;
@@ -85,7 +86,7 @@ namespace SP.ListItem.WordExporter.Utils {
                                 Query =
                                     string.Format(CultureInfo.InvariantCulture,
                                                   "<Where><Eq><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></Eq></Where><OrderBy><FieldRef Name='Created'></FieldRef></OrderBy>",
-                                                  Fields.TemplatesListTitle, sourceListTitle)
+                                                  Fields.TemplatesListTitle, SecurityElement.Escape(sourceListTitle))
                             };
             SPListItemCollection templateLibItems = templateList.GetItems(query);
             if (templateLibItems.Count == 0) {
