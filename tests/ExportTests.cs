@@ -37,10 +37,10 @@ namespace SP.Tests {
         }
 
         [Fact]
-        public void UrlFieldBecomesAHyperlinkInTheTokensParagraph() {
+        public void UrlFieldBecomesAHyperlinkInTheTokensParagraphAndPart() {
             SPWeb web = Site.ActivatedWeb();
             SPListItem item = Site.Item(web, "", "Link", SPFieldType.URL, "http://example.org/a, Desc");
-            Site.Upload(web, "Orders", Site.Docx("Link:#=Link=#there"));
+            Site.Upload(web, "Orders", Site.Docx("Link:#=Link=#there", "#=Link=#"));
 
             using (var doc = WordprocessingDocument.Open(item.GenerateWordExportFile(web.GetWordExporterTemplateFile("Orders")), false)) {
                 MainDocumentPart main = doc.MainDocumentPart;
@@ -49,6 +49,9 @@ namespace SP.Tests {
                 Assert.Equal("Link:Descthere", link.Parent.InnerText);
                 Assert.Equal("Desc", link.InnerText);
                 Assert.Equal(new Uri("http://example.org/a"), main.HyperlinkRelationships.Single(r => r.Id == link.Id).Uri);
+                HeaderPart header = main.HeaderParts.Single();
+                link = header.Header.Descendants<Hyperlink>().Single();
+                Assert.Equal(new Uri("http://example.org/a"), header.HyperlinkRelationships.Single(r => r.Id == link.Id).Uri);
             }
         }
 

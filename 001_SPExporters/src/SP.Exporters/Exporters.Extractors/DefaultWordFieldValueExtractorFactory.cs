@@ -6,7 +6,7 @@ namespace SP.Exporters.Extractors
 {
     public class DefaultWordFieldValueExtractorFactory : IFieldValueExtractorFactory
     {
-        public MainDocumentPart MainDocumentPart { get; set; }
+        public OpenXmlPart MainDocumentPart { get; set; }
 
         public IFieldValueExtractor CreateReplacer(SPField field, string format)
         {

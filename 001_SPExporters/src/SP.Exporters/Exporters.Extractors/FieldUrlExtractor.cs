@@ -9,13 +9,13 @@ namespace SP.Exporters.Extractors
 {
     public class FieldUrlExtractor : IFieldValueExtractor
     {
-        public FieldUrlExtractor(SPField field, MainDocumentPart mainDocumentPart)
+        public FieldUrlExtractor(SPField field, OpenXmlPart mainDocumentPart)
         {
             Field = field;
             MainDocumentPart = mainDocumentPart;
         }
 
-        public MainDocumentPart MainDocumentPart { get; set; }
+        public OpenXmlPart MainDocumentPart { get; set; }
         public SPField Field { get; set; }
 
         public string GetFieldValue(SPListItem item)

@@ -55,10 +55,12 @@ namespace SP.Exporters
 
                     foreach (var headerPart in wordDoc.MainDocumentPart.HeaderParts)
                     {
+                        ConfigExtractorFactory(headerPart);
                         headerPart.Header.InnerXml = UpdateXml(headerPart.Header.InnerXml);
                     }
                     foreach (var footerPart in wordDoc.MainDocumentPart.FooterParts)
                     {
+                        ConfigExtractorFactory(footerPart);
                         footerPart.Footer.InnerXml = UpdateXml(footerPart.Footer.InnerXml);
                     }
                 }
@@ -126,12 +128,13 @@ namespace SP.Exporters
         protected virtual void ConfigExtractorFactory(object configObject)
         {
             var wordDoc = configObject as WordprocessingDocument;
-            if (wordDoc != null)
+            var part = wordDoc != null ? wordDoc.MainDocumentPart : configObject as OpenXmlPart;
+            if (part != null)
             {
                 if (ExtractorFactory is DefaultWordFieldValueExtractorFactory)
                 {
                     var currentFactory = ExtractorFactory as DefaultWordFieldValueExtractorFactory;
-                    currentFactory.MainDocumentPart = wordDoc.MainDocumentPart;
+                    currentFactory.MainDocumentPart = part;
                 }
             }
            
