@@ -6,7 +6,6 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Microsoft.SharePoint;
 using SP.Exporters.Extractors;
-using SP.Exporters;
 
 namespace SP.Exporters
 {
@@ -74,10 +73,10 @@ namespace SP.Exporters
 
         protected virtual string UpdateXml(string documentXml)
         {
-            var myRegex1 = new Regex("#=[^=^#^<^>]*=#");
-            var result = myRegex1.Replace(documentXml, FieldValueTokenMatch);
-            var myRegex2 = new Regex("@@[^@^<^>]*@@");
-            result = myRegex2.Replace(result, BuiltInTokenMatch);
+            var fieldValueTokenRegex = new Regex("#=[^=^#^<^>]*=#");
+            var result = fieldValueTokenRegex.Replace(documentXml, FieldValueTokenMatch);
+            var builtInTokenRegex = new Regex("@@[^@^<^>]*@@");
+            result = builtInTokenRegex.Replace(result, BuiltInTokenMatch);
             return result;
         }
 

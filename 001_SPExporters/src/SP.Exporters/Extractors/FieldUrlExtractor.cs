@@ -3,7 +3,6 @@ using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Microsoft.SharePoint;
-using SP.Exporters.Extractors;
 
 namespace SP.Exporters.Extractors
 {
