@@ -130,9 +130,9 @@ namespace SP.Exporters
             var part = wordDoc != null ? wordDoc.MainDocumentPart : configObject as OpenXmlPart;
             if (part != null)
             {
-                if (ExtractorFactory is DefaultWordFieldValueExtractorFactory)
+                var currentFactory = ExtractorFactory as DefaultWordFieldValueExtractorFactory;
+                if (currentFactory != null)
                 {
-                    var currentFactory = ExtractorFactory as DefaultWordFieldValueExtractorFactory;
                     currentFactory.MainDocumentPart = part;
                 }
             }
