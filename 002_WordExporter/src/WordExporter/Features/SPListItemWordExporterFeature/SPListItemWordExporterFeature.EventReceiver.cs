@@ -13,19 +13,19 @@ namespace SP.ListItem.WordExporter.Features {
         public override void FeatureActivated(SPFeatureReceiverProperties properties) {
             var web = properties.Feature.Parent as SPWeb;
             //Create the library
-            SPList optionsList = web.EnsureList(Lists.Templates, Lists.TemplatesDescription,
+            SPList templatesList = web.EnsureList(Lists.Templates, Lists.TemplatesDescription,
                                                 SPListTemplateType.DocumentLibrary);
 
             //ensure the view field
-            SPField templatesListTitle = optionsList.EnsureField(Fields.TemplatesListTitle);
+            SPField templatesListTitle = templatesList.EnsureField(Fields.TemplatesListTitle);
 
             //view default for the list
-            SPView defaultView = optionsList.DefaultView;
+            SPView defaultView = templatesList.DefaultView;
             defaultView.ViewFields.Add(templatesListTitle);
             defaultView.Update();
 
             //Finish
-            optionsList.Update();
+            templatesList.Update();
         }
     }
 }
