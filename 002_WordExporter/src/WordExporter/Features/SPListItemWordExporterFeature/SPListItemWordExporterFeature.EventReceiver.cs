@@ -14,7 +14,7 @@ namespace SP.ListItem.WordExporter.Features {
             var web = properties.Feature.Parent as SPWeb;
             //Create the library
             SPList templatesList = web.EnsureList(Lists.Templates, Lists.TemplatesDescription,
-                                                SPListTemplateType.DocumentLibrary);
+                                                  SPListTemplateType.DocumentLibrary);
 
             //ensure the view field
             SPField templatesListTitle = templatesList.EnsureField(Fields.TemplatesListTitle);
